@@ -159,6 +159,7 @@ namespace PelvoRa{
 				}
 
 				if (connOk){				
+					reader.OnRoAccessReportReceived -= new delegateRoAccessReport(this.RoAccessReport);
 					reader.OnRoAccessReportReceived += new delegateRoAccessReport(this.RoAccessReport);
 
 					Delete_RoSpec();
@@ -167,6 +168,7 @@ namespace PelvoRa{
 					isScanning = true;
 
 					if (autoReconnect) {
+						if (checkConnTimer != null) { checkConnTimer.Dispose(); }
 						checkConnTimer = new Timer();
 						checkConnTimer.Elapsed += new ElapsedEventHandler(checkConnected);
 						checkConnTimer.Interval = 10000;
@@ -563,7 +565,7 @@ namespace PelvoRa{
 				} else if (rind <= 0) {
 					return RxTable.First().index;
 				} else {
-					return RxTable[rind].index;
+					return RxTable[rind - 1].index;
 				}
 			} else {
 				return 0;
