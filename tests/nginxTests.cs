@@ -20,9 +20,9 @@ namespace PelvoRa.Tests
             try
             {
                 Assert.True(server.autoRestart);
-                testKiosk.waitFor(() => server.isRunning());
+                waitFor(() => server.isRunning());
                 string page = null;
-                testKiosk.waitFor(() =>
+                waitFor(() =>
                 {
                     try { page = new WebClient().DownloadString("http://127.0.0.1:8000/index.php"); } catch (WebException) { }
                     return page != null;
@@ -35,7 +35,7 @@ namespace PelvoRa.Tests
             {
                 server.stop();
             }
-            testKiosk.waitFor(() => !server.isRunning(), 30000);
+            waitFor(() => !server.isRunning(), 30000);
         }
     }
 }
