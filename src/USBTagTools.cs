@@ -301,7 +301,7 @@ namespace PelvoRa
             }
             catch (Exception)
             {
-
+                tbx_CurrentTag.Text = "";
             }
         }
         private void btn_WriteTag_Click(object sender, EventArgs e)

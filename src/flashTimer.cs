@@ -5,9 +5,11 @@ namespace PelvoRa {
         System.Timers.Timer onTimer;
         System.Timers.Timer offTimer;
         int repeats;
+        int flashes;
         int duration;
         public flashTimer(int duration, int repeats) {
             this.repeats = repeats;
+            this.flashes = repeats;
             this.duration = duration;
             onTimer = new System.Timers.Timer(this.duration * 2);
             // Hook up the Elapsed event for the timer.
@@ -17,6 +19,7 @@ namespace PelvoRa {
             offTimer.Elapsed += new System.Timers.ElapsedEventHandler(onOffTimer);
         }
         public void start() {
+            repeats = flashes;
             onTimer.Enabled = true;
             onTimer.Start();
             System.Threading.Thread.Sleep(duration);
@@ -44,7 +47,7 @@ namespace PelvoRa {
         }
 
         private void  onFlashTimer(Object source, System.Timers.ElapsedEventArgs e) {
-            repeats--;
+            System.Threading.Interlocked.Decrement(ref repeats);
             OnFlash(e);
             if(repeats < 1) {
                 onTimer.Enabled = false;

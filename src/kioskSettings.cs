@@ -450,7 +450,7 @@ namespace PelvoRa
             {
                 if (getSetting("DEBUGLOG", "No") == "Yes")
                 {
-                    String path = Environment.CurrentDirectory + "\\debugLog" + DateTime.Now.ToString("dMyyyy") + ".txt";
+                    String path = Environment.CurrentDirectory + "\\debugLog" + DateTime.Now.ToString("ddMMyyyy") + ".txt";
                     using (StreamWriter sw = new StreamWriter(path, true))
                     {
                         sw.WriteLine("---------------" + DateTime.Now.ToString("H:m:s d/M/yyyy") + "-------------------");

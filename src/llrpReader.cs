@@ -185,10 +185,9 @@ namespace PelvoRa{
 			if (reader.IsConnected){
 				Delete_RoSpec();
 				isScanning = false;
-
-				if (checkConnTimer != null) {
-					checkConnTimer.Enabled = false;
-				}
+			}
+			if (checkConnTimer != null) {
+				checkConnTimer.Enabled = false;
 			}
 		}
 

@@ -141,7 +141,7 @@ namespace PelvoRa{
 				}
 			}
 			Process[] processList2 = Process.GetProcessesByName("nginx");
-			processList2.Reverse();
+			Array.Reverse(processList2);
 			foreach (Process process in processList2){
 				try {
 				process.Kill();

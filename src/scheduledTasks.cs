@@ -36,9 +36,8 @@ namespace PelvoRa{
 						// A freq of "0" gives infinity once a minute has passed. That equals its
 						// own rounding, so such a task matches on every tick.
 						multiple = ((double) timeSinceStart) / ((double) int.Parse(task.freq));
-						// For freq 5, minutes 5, 10 and 15 match. Above freq 200, minutes just
-						// after a multiple also match: 1/300 = 0.003 rounds to 0.00.
-						if (Math.Round(multiple, 2) == Math.Round(multiple, 0)){
+						// For freq 5, minutes 5, 10 and 15 match.
+						if (multiple == Math.Round(multiple, 0)){
 							// No new copy is launched while the process from this task's last
 							// launch is still alive.
 							if (this.taskRunning(task.uid).ToString() != "True"){
@@ -56,8 +55,9 @@ namespace PelvoRa{
 					                // start is retried at the next matching minute.
 					                this.runningTasks.Add(new runningTask(task.uid, p.Id));
 					            } catch (Exception ex) {
-					            
+					                kioskSettings.writeDebug("Scheduled task " + task.uid + " failed to start: " + exe, ex.Message);
 					            }
+					            p.Dispose();
 							}
 						}
 					}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Xunit;
 
 namespace PelvoRa.Tests
@@ -43,6 +44,34 @@ namespace PelvoRa.Tests
                 System.Threading.Thread.Sleep(300);
                 Assert.Equal(2, raised.Count);
                 r.disconnect();
+            }
+        }
+
+        [Fact]
+        public void readerStoppedAfterAReconnectStaysStopped()
+        {
+            llrpReader r = reader("1");
+            r.autoReconnect = true;
+            using (llrpPeer first = new llrpPeer())
+            {
+                r.startReader();
+                first.send("300833B2DDD9014000000001 1");
+            }
+            waitFor(() => !r.reader.IsConnected);
+            using (llrpPeer second = new llrpPeer())
+            {
+                // reconnected and started again by the check 10 s after the start
+                waitFor(() => r.reader.IsConnected, 12000);
+                Thread.Sleep(1000);
+                second.send("300833B2DDD9014000000001 1");
+            }
+            waitFor(() => !r.reader.IsConnected);
+            r.stopReader();
+            using (new llrpPeer())
+            {
+                // past the checks of the first and the second start
+                Thread.Sleep(11000);
+                Assert.False(r.reader.IsConnected);
             }
         }
 

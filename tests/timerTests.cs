@@ -32,9 +32,10 @@ namespace PelvoRa.Tests
         {
             // Each launch writes its pid and keeps running; Form1s of other tests tick too, so
             // the count is compared between this scheduler's first and second minute.
-            string ran = Path.Combine(dir, "ran.txt"), disabled = Path.Combine(dir, "disabled.txt");
+            string ran = Path.Combine(dir, "ran.txt"), disabled = Path.Combine(dir, "disabled.txt"), rare = Path.Combine(dir, "rare.txt");
             kioskSettings.saveScheduledTask(new scheduledTask("", "1", "/bin/sh", "-c \"echo $$ >> " + ran + "; exec sleep 300\"", "True"));
             kioskSettings.saveScheduledTask(new scheduledTask("", "1", "/bin/sh", "-c \"echo $$ >> " + disabled + "\"", "False"));
+            kioskSettings.saveScheduledTask(new scheduledTask("", "300", "/bin/sh", "-c \"echo $$ >> " + rare + "\"", "True"));
             new scheduledTasks();
             try
             {
@@ -44,6 +45,7 @@ namespace PelvoRa.Tests
                 Thread.Sleep(60000);
                 Assert.Equal(first, launches(ran).Length);
                 Assert.False(File.Exists(disabled));
+                Assert.False(File.Exists(rare));
             }
             finally
             {
