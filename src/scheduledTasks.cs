@@ -35,12 +35,12 @@ namespace PelvoRa{
 					if (int.TryParse(task.freq, out freq)) {
 						// A freq of "0" gives infinity once a minute has passed. That equals its
 						// own rounding, so such a task matches on every tick.
-						multiple = ((double) timeSinceStart) / ((double) int.Parse(task.freq));
+						multiple = (double)timeSinceStart / freq;
 						// For freq 5, minutes 5, 10 and 15 match.
 						if (multiple == Math.Round(multiple, 0)){
 							// No new copy is launched while the process from this task's last
 							// launch is still alive.
-							if (this.taskRunning(task.uid).ToString() != "True"){
+							if (!this.taskRunning(task.uid)){
 								// task needs starting...
 								string exe = Path.Combine(System.Environment.CurrentDirectory, task.ucmd) ;
 					            Process p = new Process();
@@ -85,8 +85,6 @@ namespace PelvoRa{
 					if (!returnVal) { // was in runningTasks but was not still running - tidy up
 						oldTask = runningTask;
 					}
-				} else {
-
 				}
 			}
 			if (oldTask != null) {
