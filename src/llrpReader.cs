@@ -194,7 +194,7 @@ namespace PelvoRa{
 		public void RoAccessReport(Org.LLRP.LTK.LLRPV1.MSG_RO_ACCESS_REPORT msg){
 			if (msg != null){
 				if (msg.TagReportData != null){
-					for (int i = 0; i < (int)msg.TagReportData.Length; i++){
+					for (int i = 0; i < msg.TagReportData.Length; i++){
 						if (msg.TagReportData[i].EPCParameter.Count > 0) {
 							string epc;
 
@@ -299,7 +299,7 @@ namespace PelvoRa{
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i] = new PARAM_AntennaConfiguration();
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].AntennaID = 2;
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter = new PARAM_RFTransmitter();
-					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.TransmitPower = UInt16.Parse(getTxTableIndexAt(txAntenna2.ToString()).ToString());
+					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.TransmitPower = (UInt16)getTxTableIndexAt(txAntenna2.ToString());
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.HopTableID = 1;
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.ChannelIndex = 1;
 
@@ -316,7 +316,7 @@ namespace PelvoRa{
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i] = new PARAM_AntennaConfiguration();
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].AntennaID = 3;
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter = new PARAM_RFTransmitter();
-					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.TransmitPower = UInt16.Parse(getTxTableIndexAt(txAntenna3.ToString()).ToString());
+					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.TransmitPower = (UInt16)getTxTableIndexAt(txAntenna3.ToString());
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.HopTableID = 1;
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.ChannelIndex = 1;
 
@@ -333,7 +333,7 @@ namespace PelvoRa{
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i] = new PARAM_AntennaConfiguration();
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].AntennaID = 4;
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter = new PARAM_RFTransmitter();
-					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.TransmitPower = UInt16.Parse(getTxTableIndexAt(txAntenna4.ToString()).ToString());
+					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.TransmitPower = (UInt16)getTxTableIndexAt(txAntenna4.ToString());
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.HopTableID = 1;
 					AISpec.InventoryParameterSpec[0].AntennaConfiguration[i].RFTransmitter.ChannelIndex = 1;
 
@@ -395,7 +395,7 @@ namespace PelvoRa{
 			}
 
 			MSG_GET_READER_CONFIG msg = new MSG_GET_READER_CONFIG();
-			MSG_ERROR_MESSAGE errorMessage = new MSG_ERROR_MESSAGE();
+			MSG_ERROR_MESSAGE errorMessage;
 
 			msg.AntennaID = 0; 
 			msg.GPIPortNum = 0;
@@ -428,7 +428,7 @@ namespace PelvoRa{
 			}
 
 			MSG_GET_READER_CAPABILITIES msg = new MSG_GET_READER_CAPABILITIES();
-			MSG_ERROR_MESSAGE errorMessage = new MSG_ERROR_MESSAGE();
+			MSG_ERROR_MESSAGE errorMessage;
 
 			MSG_GET_READER_CAPABILITIES_RESPONSE response = reader.GET_READER_CAPABILITIES(msg, out errorMessage, 3000);
 
