@@ -262,7 +262,7 @@ namespace PelvoRa
                    sxdoc.DocumentElement.SelectSingleNode("//SETTINGS/LLRPREADERS/LLRPREADER");
             if (reader == null)
             {
-                XmlElement parent = (XmlElement)sxdoc.DocumentElement.SelectSingleNode("//SETTINGS/LLRPREADERS"); ;
+                XmlElement parent = (XmlElement)sxdoc.DocumentElement.SelectSingleNode("//SETTINGS/LLRPREADERS");
                 if (parent == null)
                 {
                     parent = sxdoc.CreateElement("LLRPREADERS");
@@ -306,7 +306,7 @@ namespace PelvoRa
                    sxdoc.DocumentElement.SelectSingleNode("//SETTINGS/USBREADERS/STIXREADER");
             if (reader == null)
             {
-                XmlElement parent = (XmlElement)sxdoc.DocumentElement.SelectSingleNode("//SETTINGS/USBREADERS"); ;
+                XmlElement parent = (XmlElement)sxdoc.DocumentElement.SelectSingleNode("//SETTINGS/USBREADERS");
                 if (parent == null)
                 {
                     parent = sxdoc.CreateElement("USBREADERS");
@@ -344,12 +344,12 @@ namespace PelvoRa
 
         }
 
-        public static string getDS(Dictionary<string, string> D, string V, string R = "")
+        public static string getDS(Dictionary<string, string> settings, string name, string defaultValue = "")
         {
             string val = null;
-            string ret = R;
+            string ret = defaultValue;
 
-            if (D.TryGetValue(V, out val))
+            if (settings.TryGetValue(name, out val))
             {
                 if (val != null)
                 {
@@ -395,15 +395,15 @@ namespace PelvoRa
             {
                 // new
 
-                XmlElement fav = sxdoc.CreateElement("TASK");
-                fav.SetAttribute("UID", Guid.NewGuid().ToString("N"));
-                fav.SetAttribute("FREQ", tsk.freq);
-                fav.SetAttribute("CMD", tsk.cmd);
-                fav.SetAttribute("ARGS", tsk.args);
-                fav.SetAttribute("OK", tsk.ok);
-                fav.SetAttribute("SHOW", tsk.show);
+                XmlElement newtsk = sxdoc.CreateElement("TASK");
+                newtsk.SetAttribute("UID", Guid.NewGuid().ToString("N"));
+                newtsk.SetAttribute("FREQ", tsk.freq);
+                newtsk.SetAttribute("CMD", tsk.cmd);
+                newtsk.SetAttribute("ARGS", tsk.args);
+                newtsk.SetAttribute("OK", tsk.ok);
+                newtsk.SetAttribute("SHOW", tsk.show);
 
-                parent.AppendChild(fav);
+                parent.AppendChild(newtsk);
             }
             saveSettings();
 
@@ -471,12 +471,12 @@ namespace PelvoRa
             List<bStick> ret = new List<bStick>();
 
             XmlNodeList sticks = sxdoc.DocumentElement.SelectNodes("//SETTINGS/BLINKS/BLINK");
-            foreach (XmlNode fav in sticks)
+            foreach (XmlNode stick in sticks)
             {
                 bStick f = new bStick();
-                f.uid = fav.Attributes["UID"].Value;
-                f.serial = fav.Attributes["SERIAL"].Value;
-                f.num = fav.Attributes["NUM"].Value;
+                f.uid = stick.Attributes["UID"].Value;
+                f.serial = stick.Attributes["SERIAL"].Value;
+                f.num = stick.Attributes["NUM"].Value;
                 ret.Add(f);
             }
             return ret;
@@ -539,12 +539,12 @@ namespace PelvoRa
         {
             List<bStick> ret = new List<bStick>();
             XmlNodeList sticks = sxdoc.DocumentElement.SelectNodes("//SETTINGS/BLINKS/BLINK[@NUM='" + num + "']");
-            foreach (XmlNode fav in sticks)
+            foreach (XmlNode stick in sticks)
             {
                 bStick f = new bStick();
-                f.uid = fav.Attributes["UID"].Value;
-                f.serial = fav.Attributes["SERIAL"].Value;
-                f.num = fav.Attributes["NUM"].Value;
+                f.uid = stick.Attributes["UID"].Value;
+                f.serial = stick.Attributes["SERIAL"].Value;
+                f.num = stick.Attributes["NUM"].Value;
                 ret.Add(f);
             }
             return ret;
