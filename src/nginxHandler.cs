@@ -33,7 +33,7 @@ namespace PelvoRa{
 				this.stop();
 
 				int phpThreads;
-				bool success = int.TryParse(kioskSettings.getSetting("phpThreads", "6"), out phpThreads);
+				int.TryParse(kioskSettings.getSetting("phpThreads", "6"), out phpThreads);
 				// phpThreads becomes the exclusive end port. With "6", ports 9000 to 9005 are
 				// used. A failed parse leaves 0, so no upstream servers are written and no workers
 				// start.
@@ -122,7 +122,7 @@ namespace PelvoRa{
 				if ((this.autoRestart)&&(!running)) {
                     this.start();
                 }
-            } catch (Exception ex) {
+            } catch (Exception) {
             }
 		}
 
@@ -137,7 +137,7 @@ namespace PelvoRa{
 			foreach (Process process in processList){
 				try {
 				process.Kill();
-				} catch (SystemException se){
+				} catch (SystemException){
 				}
 			}
 			Process[] processList2 = Process.GetProcessesByName("nginx");
@@ -145,7 +145,7 @@ namespace PelvoRa{
 			foreach (Process process in processList2){
 				try {
 				process.Kill();
-				} catch (SystemException se){
+				} catch (SystemException){
 				}
 			}
 		}
